@@ -1,0 +1,7 @@
+using TELTATRO.AppKit;
+using System.Windows.Forms;
+
+namespace TELTATRO.LicensingKit {
+	public partial class CredentialsDialog : Dialog {
+	}
+}
