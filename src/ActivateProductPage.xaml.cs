@@ -8,7 +8,6 @@ using System.Net;
 using TELTATRO.CoreKit;
 using TELTATRO.AppKit;
 using TELTATRO.ActivationCommonKit;
-using Client.Service.ProductActivation;
 
 
 namespace TELTATRO.LicensingKit
@@ -160,7 +159,7 @@ namespace TELTATRO.LicensingKit
 				string		domain			= NetworkHelpers.GetNetworkDomainName();
 				string		productCode		= Branding.GetProductCodeForBrand(Branding.Name);
 				int			programVersion	= GlobalVariables.ProgramVersionValue;
-				ActivationServiceClient  service = WizardDialog.LicenseController.ServiceClient;
+				ActivationClient  service = WizardDialog.LicenseController.ServiceClient;
 
 				if(WizardDialog.Bag.GetBoolean("UseProxyConnection", false))
 				{
@@ -186,12 +185,12 @@ namespace TELTATRO.LicensingKit
 					}
 					// The proxy is set on the shared ServiceClient, so it stays in effect for
 					// later calls through that client.
-					service.Proxy = proxy;
+					service.ReinitializeClient(proxy);
 				}
 
 				mActivationStatus = service.ActivateProduct(licenseKey, productCode,
-				programVersion, fingerprint, machine, domain, email, firstname, lastname,
-				ipAddress);
+				new UpdateVersion(TELTATRO.AppKit.Application.Shared.Version), fingerprint, machine, domain, email, firstname, lastname,
+				ipAddress, ActivationCode.CurrentActivationRequestVersion).Result;
 			}
 			catch(Exception ex)
 			{
@@ -270,7 +269,7 @@ namespace TELTATRO.LicensingKit
 			// bool local Verify will validate the hashstring we received with a string generated locally with
 			// legit input we pass as well as input from the activation result.
 			bool verified = WizardDialog.LicenseController.VerifyActivationCode(activationCode, licenseKey,
-				LicenseController.MachineFingerprint, email, productCode, GlobalVariables.ProgramVersionValue);
+				LicenseController.MachineFingerprint, email, productCode, TELTATRO.AppKit.Application.Shared.Version.Major, TELTATRO.AppKit.Application.Shared.Version.Minor);
 			// Nothing is written to the DataFile unless the code verifies against the locally
 			// known key, fingerprint, e-mail, product code and version.
 			if(verified == false)

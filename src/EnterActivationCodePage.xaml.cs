@@ -63,7 +63,7 @@ namespace TELTATRO.LicensingKit
 			// The code is checked against the key and e-mail already in the bag, this machine's
 			// fingerprint, the branded product code and the program version, so a code issued for
 			// another key or machine fails here.
-			if (!WizardDialog.LicenseController.VerifyActivationCodeOffline(code, key, LicenseController.MachineFingerprint, email, Branding.GetProductCodeForBrand(Branding.Name), GlobalVariables.ProgramVersionValue))
+			if (!WizardDialog.LicenseController.VerifyActivationCodeOffline(code, key, LicenseController.MachineFingerprint, email, Branding.GetProductCodeForBrand(Branding.Name), TELTATRO.AppKit.Application.Shared.Version.Major, TELTATRO.AppKit.Application.Shared.Version.Minor))
 			{
 				MessageBox.Show(S.Get(71, "Please enter a valid activation code"), S.Get(67, "Activation Code"), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return false;

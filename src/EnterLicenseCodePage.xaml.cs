@@ -331,7 +331,7 @@ namespace TELTATRO.LicensingKit
             IUrl wPath = null;
             // Until Controller is set there is no theme path, so no image loads.
             if (mController != null)
-                wPath = mController.WizardThemePath;
+                wPath = (mController.UIController as LicenseUIController)?.WizardThemePath;
             else
                 return DependencyProperty.UnsetValue;
 

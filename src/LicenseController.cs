@@ -28,6 +28,8 @@ namespace TELTATRO.LicensingKit
 
 		private Registry mUserLicenseRegistry;
 
+		private Registry mUserRegistrationRegistry;
+
 		private bool mInTrial;
 
 		private bool mIsActiveSession;
@@ -137,6 +139,22 @@ namespace TELTATRO.LicensingKit
 		{
 			get { return "ActivationMethod" + mKeyVersion; }
 		}
+
+		/// <summary>
+		/// This is the string that is used to save whether the registration check is pending
+		/// </summary>
+		public string CheckRegistration
+		{
+			get { return "CheckRegistration" + mKeyVersion; }
+		}
+
+		public bool IsRegistered
+		{
+			get { return mUserRegistrationRegistry.GetBool( "IsRegistered" + mKeyVersion, false ); }
+			set { mUserRegistrationRegistry.Set( "IsRegistered" + mKeyVersion, value ); }
+		}
+
+		public string RegisterBenefits { get; set; } = S.Get( 419, "Registered users are kept informed about product updates and receive technical support." );
 
 		public string PurchaseProductPage
 		{
@@ -249,6 +267,12 @@ namespace TELTATRO.LicensingKit
 		{
 			get { return mUserLicenseRegistry; }
 			set { mUserLicenseRegistry = value; }
+		}
+
+		public Registry UserRegistrationRegistry
+		{
+			get { return mUserRegistrationRegistry; }
+			set { mUserRegistrationRegistry = value; }
 		}
 
 		public bool InTrial
@@ -666,6 +690,7 @@ namespace TELTATRO.LicensingKit
 			// The license values always live in a "License" subkey, under the application's own
 			// registry or under the shared one when regroot is null.
 			mUserLicenseRegistry = new Registry( mUserParentRegistry , "License" );
+			mUserRegistrationRegistry = new Registry( mUserParentRegistry, "Registration" );
 
 			if ( createDataFile )
 			{
@@ -2124,7 +2149,7 @@ namespace TELTATRO.LicensingKit
 
 				if ( dialogResult == DialogResult.Cancel )
 				{
-					if ( request.Status == SessionRequestStatus.Unknown )
+					if ( request.Status == SessionRequestStatus.None )
 						request.Status = SessionRequestStatus.RequestCancelled;
 					return request;
 				}
@@ -2804,7 +2829,7 @@ namespace TELTATRO.LicensingKit
 					cpuId = rgtBios.GetString( "Identifier", string.Empty );
 				}
 
-				string osPath = Path.GetPathRoot( Environment.SystemDirectory );
+				string osPath = Path.GetPathRoot( Environment.SystemDirectory != string.Empty ? Environment.SystemDirectory : AppDomain.CurrentDomain.BaseDirectory );
 				DriveInfo systemDrive = new DriveInfo( osPath );
 
 				// The serial stays 0 when the system drive is not a fixed, ready disk.
@@ -3158,6 +3183,4 @@ namespace TELTATRO.LicensingKit
 		}
 
 	}
-	
-	public enum ExpirationType { None, Trial, Evaluation, Subscription, Maintenance }
 }

@@ -198,7 +198,7 @@ namespace TELTATRO.LicensingKit
 		public void InitializeWizard()
 		{
 			var colorThemeBrush = Colors.White;
-			var colorTheme = mController.WizardColorTheme;
+			var colorTheme = (mController.UIController as LicenseUIController)?.WizardColorTheme;
 			// An empty or unparsable theme falls back to the default green.
 			if (string.IsNullOrEmpty(colorTheme))
 			{

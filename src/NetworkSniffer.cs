@@ -27,6 +27,12 @@ namespace TELTATRO.LicensingKit
 
         int mListenPort = 7001;
 
+        /// <summary>
+        /// The address that the sniffer's announcement is sent to: the limited broadcast by
+        /// default, or a single address such as 127.0.0.1.
+        /// </summary>
+        public string BroadcastAddress { get; set; } = "255.255.255.255";
+
         public int ListenPort 
         {
             get 
@@ -184,7 +190,7 @@ namespace TELTATRO.LicensingKit
             {
                 string msg = String.Format("madcapsniffer:{0}", mUserKey);
                 Byte[] sendMsg = Encoding.Unicode.GetBytes(msg);
-                IPEndPoint ep = new IPEndPoint(IPAddress.Parse("255.255.255.255"), mListenPort); // limited broadcast
+                IPEndPoint ep = new IPEndPoint(IPAddress.Parse(BroadcastAddress), mListenPort);
                 mSender = new UdpClient();
                 mSender.EnableBroadcast = true;
                 mSender.Send(sendMsg, sendMsg.Length, ep );

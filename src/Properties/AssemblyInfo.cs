@@ -1,0 +1,7 @@
+using System.Reflection;
+
+[assembly: AssemblyTitle("TELTATRO.LicensingKit")]
+
+namespace TELTATRO.LicensingKit.Properties
+{
+}
