@@ -764,11 +764,19 @@ namespace TELTATRO.AppKit
 				return;
 			}
 
-			if ( mWizard != null )
+			// Mono drops what a BeginInvoke'd call throws, so it is reported as WinForms reports
+			// a UI thread exception.
+			try
 			{
-				mWizard.BackgroundThreadFinished( this );
+				if ( mWizard == null || mWizard.BackgroundThreadFinished( this ) )
+				{
+					OnBackgroundThreadFinished( EventArgs.Empty );
+				}
 			}
-			OnBackgroundThreadFinished( EventArgs.Empty );
+			catch ( Exception ex )
+			{
+				System.Windows.Forms.Application.OnThreadException( ex );
+			}
 		}
 
 		private void OnBackgroundTimerTick( object sender, EventArgs e )
