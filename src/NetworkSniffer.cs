@@ -206,7 +206,7 @@ namespace TELTATRO.LicensingKit
             string msg = String.Format("madcapsnifferreplay:{0}", mUserKey);
             Byte[] sendMsg = Encoding.Unicode.GetBytes(msg);
 
-            IPEndPoint sep = new IPEndPoint(ep.Address, ep.Port);
+            IPEndPoint sep = new IPEndPoint(ep.Address, mListenPort);
             UdpClient sender = new UdpClient();
             sender.Send(sendMsg, sendMsg.Length, sep );            
             sender.Close();
