@@ -1203,8 +1203,8 @@ namespace TELTATRO.LicensingKit
 					mTrialDaysLeft = trialLength - (int)elapsedTime.TotalDays;
 
 					// this implies that the computer clock has been set backwards and should no longer be allowed to
-					if ( DateTime.Now.CompareTo( GlobalVariables.ApplicationReleaseDate ) < 0 ||
-						 (currentDate != DateTime.MinValue && DateTime.Now.CompareTo( currentDate ) < 0) )
+					bool clockBehindStart = currentDate != DateTime.MinValue && DateTime.Now.CompareTo( currentDate ) < 0;
+					if ( DateTime.Now.CompareTo( GlobalVariables.ApplicationReleaseDate ) < 0 || clockBehindStart )
 					{
 						mTrialDaysLeft = -1;
 						mDataFile.TrialExtensionLength = null;
@@ -1213,7 +1213,7 @@ namespace TELTATRO.LicensingKit
 					// The default of int.MaxValue means the first run never trips this check.
 					// After that, days left can only stay the same or fall between runs. A larger
 					// value than last time means the clock went back or the start date was edited.
-					if ( mTrialDaysLeft > 0 && rgtCECache.GetInt( lastDaysKey, int.MaxValue ) < mTrialDaysLeft )
+					if ( clockBehindStart || mTrialDaysLeft > 0 && rgtCECache.GetInt( lastDaysKey, int.MaxValue ) < mTrialDaysLeft )
 					{
 						// The ended flag is read before it is set. That way the exception is
 						// thrown only on the first detection, and later runs just see an expired
@@ -1558,9 +1558,15 @@ namespace TELTATRO.LicensingKit
 		/// </summary>
 		private void ProcessActivationStatusError(AppActivation activationStatus)
 		{
-			ReportActivationError(activationStatus, new UserAssistent( mOwner ) );
-			mIsActivated = false;
-			ResetStoredActivationData( );
+			try
+			{
+				ReportActivationError(activationStatus, new UserAssistent( mOwner ) );
+			}
+			finally
+			{
+				mIsActivated = false;
+				ResetStoredActivationData( );
+			}
 		}
 
 		/// <summary>
@@ -2209,7 +2215,9 @@ namespace TELTATRO.LicensingKit
 		/// </summary>
 		private bool ProcessSessionRequestNoInternet(bool withUI = true)
 		{
-			if ( TryStartOfflineFloatingSession( mDataFile ) == false )
+			bool started = TryStartOfflineFloatingSession( mDataFile );
+			SaveDataFile();
+			if ( started == false )
 				return false;
 
 			var timeDifference = DateTime.Now - mDataFile.OfflineFloatingSessionStart.Value;
