@@ -1,7 +1,0 @@
-using System.Reflection;
-
-[assembly: AssemblyTitle("TELTATRO.LicensingKit")]
-
-namespace TELTATRO.LicensingKit.Properties
-{
-}
