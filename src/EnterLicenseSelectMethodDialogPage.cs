@@ -78,6 +78,11 @@ namespace TELTATRO.LicensingKit
 						web.Checked		= true;
 						web.Select();
 					}
+					else
+					{
+						// Enabled again when Back led from an extender key to another key.
+						phone.Enabled	= true;
+					}
 				}
 			}
 

@@ -144,6 +144,13 @@ namespace TELTATRO.LicensingKit
             return base.OnControlClicked(c);
         }
 
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            // The countdown ends with the dialog, so a cancelled dialog requests no session later.
+            mTimer.Stop();
+            base.OnFormClosed(e);
+        }
+
         protected override void OnDialogInit(EventArgs e)
         {
             base.OnDialogInit(e);

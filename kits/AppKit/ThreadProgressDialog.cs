@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 using TELTATRO.CoreKit;
 
@@ -93,7 +94,20 @@ namespace TELTATRO.AppKit
 
 			mBackgroundWorker.WorkerSupportsCancellation = true;
 			mBackgroundWorker.RunWorkerCompleted += OnWorkCompleted;
-			mBackgroundWorker.RunWorkerAsync();
+
+			// The worker reports its end to the context current when it starts. Mono's Windows
+			// Forms context posts to the first UI thread of the process, so the dialog's own
+			// thread is made the context here.
+			SynchronizationContext previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext( new DialogContext( this ) );
+			try
+			{
+				mBackgroundWorker.RunWorkerAsync();
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext( previous );
+			}
 		}
 
 		protected override void OnCancelDialog( CancelEventArgs e )
@@ -121,6 +135,33 @@ namespace TELTATRO.AppKit
 		}
 
 		#endregion Private methods
+
+		#region DialogContext
+
+		/// <summary>Runs what the worker posts on the dialog's thread; nothing once the dialog is gone.</summary>
+		private sealed class DialogContext : SynchronizationContext
+		{
+			private readonly Control mControl;
+
+			public DialogContext( Control control )
+			{
+				mControl = control;
+			}
+
+			public override void Post( SendOrPostCallback d, object state )
+			{
+				try
+				{
+					mControl.BeginInvoke( d, state );
+				}
+				catch ( InvalidOperationException )
+				{
+					// The dialog was closed while the work ran: nobody waits for the result.
+				}
+			}
+		}
+
+		#endregion DialogContext
 	}
 
 	#endregion ThreadProgressDialog
