@@ -1212,7 +1212,8 @@ namespace TELTATRO.LicensingKit
 
 					// The default of int.MaxValue means the first run never trips this check.
 					// After that, days left can only stay the same or fall between runs. A larger
-					// value than last time means the clock went back or the start date was edited.
+					// value than last time, or a clock behind the start, means the clock went back or
+					// the start date was edited.
 					if ( clockBehindStart || mTrialDaysLeft > 0 && rgtCECache.GetInt( lastDaysKey, int.MaxValue ) < mTrialDaysLeft )
 					{
 						// The ended flag is read before it is set. That way the exception is
