@@ -126,6 +126,7 @@ namespace TELTATRO.LicensingKit {
 			// button2
 			// 
 			button2.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			button2.DialogResult = DialogResult.Cancel;
 			button2.Location = new Point(251, 106);
 			button2.Name = "button2";
 			button2.Size = new Size(95, 28);

@@ -205,6 +205,7 @@ namespace TELTATRO.LicensingKit
 
            String model = Branding.GetProductCodeForBrand(Branding.Name);
            UpdateVersion version = new UpdateVersion(TELTATRO.AppKit.Application.Shared.Version);
+           mActivationStatus = null;
 
             try
             {
@@ -244,8 +245,8 @@ namespace TELTATRO.LicensingKit
             }
             catch (Exception e)
             {
-                // Any failure, including a bad proxy address, leaves mActivationStatus as it was
-                // and records the exception.
+                // Any failure, including a bad proxy address, leaves mActivationStatus null and
+                // records the exception.
                 ExecContext.LastException = e;
             }
         }

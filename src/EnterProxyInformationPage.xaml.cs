@@ -40,7 +40,6 @@ namespace TELTATRO.LicensingKit
 			String sProxyEnableAuthentication= (string)WizardDialog.Bag.TryGetProperty(new TELTATRO.CoreKit.PropertyPath("ProxyEnableAuthentication"), "false");
 			String sAuthenticationUsername	= (string)WizardDialog.Bag.TryGetProperty(new TELTATRO.CoreKit.PropertyPath("ProxyUsername"), String.Empty);
 			String sAuthenticationPassword	= (string)WizardDialog.Bag.TryGetProperty(new TELTATRO.CoreKit.PropertyPath("ProxyPassword"), String.Empty);
-			// SaveCredentials is read here but never applied to mAuthenticationSaveCredentials.
 			String sSaveCredentials			= (string)WizardDialog.Bag.TryGetProperty(new TELTATRO.CoreKit.PropertyPath("SaveCredentials"), "false");
 
 			mProxyServerAddress.Text	= sProxyServerAddress;
@@ -52,6 +51,10 @@ namespace TELTATRO.LicensingKit
 
 			mAuthenticationUsername.Text	= sAuthenticationUsername;
 			mAuthenticationPassword.Password= sAuthenticationPassword;
+
+			bool bSaveCredentials = false;
+			Boolean.TryParse(sSaveCredentials, out bSaveCredentials);
+			mAuthenticationSaveCredentials.IsChecked = bSaveCredentials;
 		}
 
 		/// <summary>

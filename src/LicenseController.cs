@@ -2903,8 +2903,9 @@ namespace TELTATRO.LicensingKit
 			ProxyDataFile proxyData = new ProxyDataFile();
 			if ( proxyData.UseProxyConnection )
 			{
-				int port = 80;
-				int.TryParse( proxyData.Port, out port );
+				int port;
+				if ( !int.TryParse( proxyData.Port, out port ) )
+					port = 80;
 				try
 				{
 					proxy = new WebProxy( proxyData.Address, port );

@@ -176,7 +176,7 @@ namespace TELTATRO.LicensingKit
                     string url = @"http://www.vendor.example/index.asp";
                     // Only opening the response has to succeed; the body is never read. Any
                     // failure, including the proxy refusing the credentials, goes to the catch.
-                    client.OpenRead(new Uri(url));
+                    client.OpenRead(new Uri(url)).Dispose();
                 }
                 catch (Exception)
                 {

@@ -52,9 +52,20 @@ namespace TELTATRO.LicensingKit.Tests
 				Assert.Equal("", read.Username);
 				Assert.Equal("", read.Password);
 
-				// Without saved credentials the controller asks for them, and keeps them when asked to.
+				// Without saved credentials the controller asks for them: Cancel closes the prompt, and OK
+				// keeps them when asked to.
+				DialogResult cancelled = DialogResult.None;
 				Host.OnUiThread(() =>
 				{
+					using (Host.Drive(() =>
+					{
+						CredentialsDialog prompt = Host.OpenForm<CredentialsDialog>();
+						Host.Find<Button>(prompt, "button2").PerformClick();
+						cancelled = prompt.DialogResult;
+					}))
+					{
+						Assert.NotNull(Host.NewController("proxy").ServiceClient);
+					}
 					using (Host.Drive(() =>
 					{
 						CredentialsDialog dialog = Host.OpenForm<CredentialsDialog>();
@@ -67,6 +78,7 @@ namespace TELTATRO.LicensingKit.Tests
 						proxy = (WebProxy)typeof(ActivationClient).GetField("mProxy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller.ServiceClient);
 					}
 				});
+				Assert.Equal(DialogResult.Cancel, cancelled);
 				Assert.Equal(new Uri("http://127.0.0.1:3128/"), proxy.Address);
 				Assert.Equal("grace", ((NetworkCredential)proxy.Credentials).UserName);
 				Assert.Equal("hopper", ((NetworkCredential)proxy.Credentials).Password);
