@@ -197,7 +197,7 @@ namespace TELTATRO.LicensingKit
 		/// </summary>
 		public void InitializeWizard()
 		{
-			var colorThemeBrush = Colors.White;
+			var themeColor = Colors.White;
 			var colorTheme = (mController.UIController as LicenseUIController)?.WizardColorTheme;
 			// An empty or unparsable theme falls back to the default green.
 			if (string.IsNullOrEmpty(colorTheme))
@@ -207,14 +207,14 @@ namespace TELTATRO.LicensingKit
 
 			try
 			{
-				colorThemeBrush = (Color)ColorConverter.ConvertFromString(colorTheme);
+				themeColor = (Color)ColorConverter.ConvertFromString(colorTheme);
 			}
 			catch
 			{
-				colorThemeBrush = (Color)ColorConverter.ConvertFromString("#FFbfd62f");
+				themeColor = (Color)ColorConverter.ConvertFromString("#FFbfd62f");
 			}
 
-			LicenseDialogColorConverter.Instance.ColorMap["ThemeForeground"] = colorThemeBrush;
+			LicenseDialogColorConverter.Instance.ColorMap["ThemeForeground"] = themeColor;
 
 			WizardTitle = string.Format(S.Get(255, "Welcome, please activate your copy of {0}"), GlobalVariables.ProgramTitle);
 			WizardHeader = S.Get(256, "trial / activation");

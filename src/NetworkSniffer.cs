@@ -177,10 +177,10 @@ namespace TELTATRO.LicensingKit
                 state.mEndPoint = ep;
                 state.mUdpClient = mReceiver;
                 mReceiveAsync = mReceiver.BeginReceive(new AsyncCallback(ReceiveCallback), state);
-            } catch (Exception years) 
+            } catch (Exception ex) 
             {
                 if (mDebug) 
-                    ExecContext.LogException(S.Get(90, "Failed to start network sniffer: {0}"), years.Message);
+                    ExecContext.LogException(S.Get(90, "Failed to start network sniffer: {0}"), ex.Message);
             }
         }
 
@@ -303,10 +303,10 @@ namespace TELTATRO.LicensingKit
                 mListenThread.Priority = ThreadPriority.Lowest;
                 mListenThread.IsBackground = true;
                 mListenThread.Start();
-            } catch (Exception years) 
+            } catch (Exception ex) 
             {
                 if (mDebug)
-                    ExecContext.LogException(S.Get(91, "Failed to start network sniffer thread: {0}"), years.Message);
+                    ExecContext.LogException(S.Get(91, "Failed to start network sniffer thread: {0}"), ex.Message);
             }
         }
 

@@ -1237,106 +1237,106 @@ namespace TELTATRO.LicensingKit
 
 		public string GetActivationErrorMessage(ActivationStatusCode activationStatus)
 		{
-			var strTemp = string.Empty;
+			var message = string.Empty;
 
 			if (activationStatus == ActivationStatusCode.StatusServerError)
 			{
 				// Messages without placeholders still go through string.Format, so a translated
 				// string must not contain unescaped braces.
-				strTemp = string.Format(S.Get(137, "The activation server experienced an error. Please try again."));
+				message = string.Format(S.Get(137, "The activation server experienced an error. Please try again."));
 			}
 			else if (activationStatus == ActivationStatusCode.StatusProductNotAvailable)
 			{
-				strTemp = string.Format(S.Get(288, "{0} {1} is not available on the activation server."), this.ProductCode, this.Version.Major);
+				message = string.Format(S.Get(288, "{0} {1} is not available on the activation server."), this.ProductCode, this.Version.Major);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusIPActivationProhibited)
 			{
-				strTemp = string.Format(S.Get(139, "Your activation for this product has been disabled. \n\n{0} will now exit"), this.ProgramTitle);
+				message = string.Format(S.Get(139, "Your activation for this product has been disabled. \n\n{0} will now exit"), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusInvalidKey)
 			{
-				strTemp = string.Format(S.Get(289, "The license key you have entered is invalid.\n\nPlease verify that the license key was entered correctly and that it does not contain any additional characters or spaces."));
+				message = string.Format(S.Get(289, "The license key you have entered is invalid.\n\nPlease verify that the license key was entered correctly and that it does not contain any additional characters or spaces."));
 			}
 			else if (activationStatus == ActivationStatusCode.StatusInvalidProduct)
 			{
-				strTemp = string.Format(S.Get(141, "The entered license key is not entitled to work with this program: {0}"), this.ProgramTitle);
+				message = string.Format(S.Get(141, "The entered license key is not entitled to work with this program: {0}"), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusLicenseDisabled)
 			{
-				strTemp = S.Get(296, "Your license key has been disabled. Please contact your account administrator or TorbeTra Software for more information.");
+				message = S.Get(296, "Your license key has been disabled. Please contact your account administrator or TorbeTra Software for more information.");
 			}
 			else if (activationStatus == ActivationStatusCode.StatusSubscriptionKeyExpired)
 			{
-				strTemp = string.Format(S.Get(297, "Your license key subscription for {0} has expired. To renew your subscription, please contact: \nsales@vendor.example"), this.ProgramTitle);
+				message = string.Format(S.Get(297, "Your license key subscription for {0} has expired. To renew your subscription, please contact: \nsales@vendor.example"), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusEvaluationKeyExpired)
 			{
-				strTemp = string.Format(S.Get(298, "Your evaluation license key for {0} has expired. If you need more time to evaluate or if you are ready to purchase, please contact: \nsales@vendor.example"), this.ProgramTitle);
+				message = string.Format(S.Get(298, "Your evaluation license key for {0} has expired. If you need more time to evaluate or if you are ready to purchase, please contact: \nsales@vendor.example"), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusNotActivated)
 			{
-				strTemp = string.Format(S.Get(145, "This machine has not been activated with the entered license key."));
+				message = string.Format(S.Get(145, "This machine has not been activated with the entered license key."));
 			}
 			else if (activationStatus == ActivationStatusCode.StatusActivationKeyTimeLimit)
 			{
-				strTemp = string.Format(S.Get(290, "Unable to activate {0}. You have run out of activations for this product. \n\nPlease check with your account administrator to verify the usage for your license."), this.ProgramTitle);
+				message = string.Format(S.Get(290, "Unable to activate {0}. You have run out of activations for this product. \n\nPlease check with your account administrator to verify the usage for your license."), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusActivationKeyDomainTimeLimit)
 			{
-				strTemp = string.Format(S.Get(291, "Unable to activate {0}. You have run out of activations for this product on the domain {1} \n\nPlease check with your account administrator to verify the usage for your license."), this.ProgramTitle, NetworkHelpers.GetNetworkDomainName());
+				message = string.Format(S.Get(291, "Unable to activate {0}. You have run out of activations for this product on the domain {1} \n\nPlease check with your account administrator to verify the usage for your license."), this.ProgramTitle, NetworkHelpers.GetNetworkDomainName());
 			}
 			else if (activationStatus == ActivationStatusCode.StatusServerLost)
 			{
-				strTemp = string.Format(S.Get(292, "Unable to connect to the activation server. \n\nPlease check to see if you have an active network connection and that your firewall software is not blocking this product."));
+				message = string.Format(S.Get(292, "Unable to connect to the activation server. \n\nPlease check to see if you have an active network connection and that your firewall software is not blocking this product."));
 			}
 			else if (activationStatus == ActivationStatusCode.StatusTrialExtensionError)
 			{
-				strTemp = string.Format(S.Get(293, "Unable to extend your trial. \n\nAn error on the server has prevented the trial extension key from being processed."));
+				message = string.Format(S.Get(293, "Unable to extend your trial. \n\nAn error on the server has prevented the trial extension key from being processed."));
 			}
 			else if (activationStatus == ActivationStatusCode.StatusTrialExtensionUsed)
 			{
-				strTemp = string.Format(S.Get(149, "Unable to extend your trial. This key has already extended a trial."));
+				message = string.Format(S.Get(149, "Unable to extend your trial. This key has already extended a trial."));
 			}
 			else if (activationStatus == ActivationStatusCode.StatusTrialExtensionExpired)
 			{
-				strTemp = string.Format(S.Get(276, "Unable to extend your trial. The trial extender key has expired."));
+				message = string.Format(S.Get(276, "Unable to extend your trial. The trial extender key has expired."));
 			}
 			else if (activationStatus == ActivationStatusCode.StatusInvalidMachineID)
 			{
-				strTemp = string.Format(S.Get(397, "Unable to activate {0}. No machineID was sent by the request."), this.ProgramTitle);
+				message = string.Format(S.Get(397, "Unable to activate {0}. No machineID was sent by the request."), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusInvalidVersion)
 			{
-				strTemp = string.Format(S.Get(398, "Unable to activate {0}. {1}.{2} is not available on the server."), this.ProgramTitle, this.Version.Major, this.Version.Minor);
+				message = string.Format(S.Get(398, "Unable to activate {0}. {1}.{2} is not available on the server."), this.ProgramTitle, this.Version.Major, this.Version.Minor);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusBadActivatationCode)
 			{
-				strTemp = string.Format(S.Get(399, "Unable to activate {0}. The server could not create an activation code."), this.ProgramTitle);
+				message = string.Format(S.Get(399, "Unable to activate {0}. The server could not create an activation code."), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusProductNotUnderActiveMaintenance)
 			{
-				strTemp = string.Format(S.Get(400, "Unable to activate. {0} is not available under your maintenance plan."), this.ProgramTitle);
+				message = string.Format(S.Get(400, "Unable to activate. {0} is not available under your maintenance plan."), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusProductMaintenanceExpired)
 			{
-				strTemp = string.Format(S.Get(401, "Unable to activate {0} because you do not have a maintenance plan"), this.ProgramTitle);
+				message = string.Format(S.Get(401, "Unable to activate {0} because you do not have a maintenance plan"), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusEvaluationKeyNotValid)
 			{
-				strTemp = string.Format(S.Get(402, "Unable to activate {0} with an evaluation key. The product was released after the evaluation expired."), this.ProgramTitle);
+				message = string.Format(S.Get(402, "Unable to activate {0} with an evaluation key. The product was released after the evaluation expired."), this.ProgramTitle);
 			}
 			else if (activationStatus == ActivationStatusCode.StatusSubscriptionKeyNotValid)
 			{
-				strTemp = string.Format(S.Get(403, "Unable to activate {0} with a subscription key. The product was released after the subscription expired."), this.ProgramTitle);
+				message = string.Format(S.Get(403, "Unable to activate {0} with a subscription key. The product was released after the subscription expired."), this.ProgramTitle);
 			}
 			else
 			{
 				// Codes not listed above, including success codes, fall back to this generic
 				// message.
-				strTemp = S.Get(404, "There was an error activating this product.");
+				message = S.Get(404, "There was an error activating this product.");
 			}
 
-			return strTemp;
+			return message;
 		}
 
 		/// <summary>

@@ -90,7 +90,7 @@ namespace TELTATRO.LicensingKit
             Url u = new Url(mBrowser.Url.ToString());
             if (u.ToString().StartsWith("https://www.vendor.example/store/orderconfirmation.aspx"))
             {
-                String [] l = new String []
+                String [] fieldIds = new String []
                 {   "ZipCode",
 	                "Company",
 	                "FirstName",
@@ -105,12 +105,12 @@ namespace TELTATRO.LicensingKit
                 };
                 // A value already in the bag is never overwritten, so details the user typed
                 // earlier win over those scraped from the page; missing elements are skipped.
-                foreach (String e1 in l)
+                foreach (String fieldId in fieldIds)
                 {
-                    HtmlElement element = mBrowser.Document.GetElementById(e1);
+                    HtmlElement element = mBrowser.Document.GetElementById(fieldId);
                     if (element != null)
-                        if (this.PropertyBag.GetString(e1) == null)
-                            this.PropertyBag[e1] = element.InnerText;
+                        if (this.PropertyBag.GetString(fieldId) == null)
+                            this.PropertyBag[fieldId] = element.InnerText;
                 }
 
                 // Finding the key ends the purchase: the user is told, then the dialog closes, and
