@@ -95,13 +95,11 @@ namespace TELTATRO.LicensingKit
 					mTrialOption.IsChecked = WizardDialog.LicenseController.WasInTrial;
 			}
 
-			var wLicenseLimits = WizardDialog.LicenseController.TrialLimitations;
-			mTrialWarningText.Content = wLicenseLimits;
+			mTrialWarningText.Content = WizardDialog.LicenseController.TrialLimitations;
 
             if (Branding.Name == Brand.TorbeTraFreeReview)
             {
-                var wFreeReviewLimits = WizardDialog.LicenseController.FreeReviewLimitations;
-                mFreeReviewWarningText.Content = wFreeReviewLimits;
+                mFreeReviewWarningText.Content = WizardDialog.LicenseController.FreeReviewLimitations;
             }
 		}
 
@@ -109,12 +107,12 @@ namespace TELTATRO.LicensingKit
 		{
 			// Falls back to an empty string when the bag has no key, so the Trim calls below never
 			// see null.
-			var wK = (string)WizardDialog.Bag.TryGetProperty(new TELTATRO.CoreKit.PropertyPath("LicenseKey"), string.Empty);
-			mLicenseKey.Text = wK;
+			var wLicenseKey = (string)WizardDialog.Bag.TryGetProperty(new TELTATRO.CoreKit.PropertyPath("LicenseKey"), string.Empty);
+			mLicenseKey.Text = wLicenseKey;
 
 			// A key saved on an earlier pass reselects the license option when the user comes back
 			// to this page.
-			if (!string.IsNullOrEmpty(wK))
+			if (!string.IsNullOrEmpty(wLicenseKey))
 				mLicenseOption.IsChecked = true;
 		}
 

@@ -40,7 +40,7 @@ namespace TELTATRO.LicensingKit
 			{
 				WizardDialog.WizardSubheading = "";
 				WizardDialog.SetNextPage("UserInfo");
-				((TELTATRO.AppKit.Dialog)WizardDialog).MakeCancelButtonCancelButton();
+				WizardDialog.MakeCancelButtonCancelButton();
 			}
 		}
 

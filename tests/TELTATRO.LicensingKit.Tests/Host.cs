@@ -52,7 +52,7 @@ namespace TELTATRO.LicensingKit.Tests
 			UserAssistent.Responder = (text, buttons) =>
 			{
 				texts.Add(text);
-				return buttons == MessageBoxButtons.YesNo ? yesNo : buttons == MessageBoxButtons.OKCancel ? DialogResult.OK : DialogResult.OK;
+				return buttons == MessageBoxButtons.YesNo ? yesNo : DialogResult.OK;
 			};
 			return texts;
 		}
